@@ -1,7 +1,7 @@
 using Scan.Application.Contracts.Models;
 using Scan.Domain.Shared.Entities;
 using Scan.Domain.Shared.Enums;
-using Evvetia.Common.Infrastructure.Enums;
+using Kim.Common.Infrastructure.Enums;
 using System.Linq.Expressions;
 using Enum = System.Enum;
 

@@ -199,7 +199,7 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
 
         _logger.LogInformation($"start processing file {input.FileName}, scanSessionId {input.ScanSessionId}");
 
-        var fi = new FileInfo(input.FileName);
+        var fi = new System.IO.FileInfo(input.FileName);
         var scanTime = fi.LastWriteTime;
 
         // DeleteOnClose removes the file from disk when the stream is disposed at the end of this

@@ -1,7 +1,8 @@
 using System.IO;
 using AutoMapper;
-using Evvetia.Common.Infrastructure.Enums;
-using Evvetia.Extension;
+using Kim.Common.Infrastructure.Enums;
+using BlankType = Kim.Common.Infrastructure.Enums.BlankBarcodeType;
+using Kim.Extension;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Scan.Application.Contracts.Models;

@@ -1,0 +1,16 @@
+using ExamManagement.Ef;
+using Microsoft.EntityFrameworkCore;
+using Print.Application.Contracts.Models;
+using Print.Application.Contracts.Services;
+using Shared.Application.Services;
+
+namespace Print.Application.Services;
+
+public class PrintQueueService : ApplicationService<ExamManagementDbContext>, IPrintQueueService
+{
+    public PrintQueueService(IDbContextFactory<ExamManagementDbContext> dbContextFactory) : base(dbContextFactory)
+    {
+    }
+
+    public Task<List<PrintKimRequest>> GetPrintKimRequestsAsync(int examModuleId) => throw new NotImplementedException();
+}

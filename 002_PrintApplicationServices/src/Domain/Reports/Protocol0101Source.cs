@@ -1,0 +1,8 @@
+using Print.Domain.Shared.Reports;
+
+namespace Print.Domain.Reports;
+
+public class Protocol0101Source : IProtocol0101Source
+{
+    public string Template => throw new NotImplementedException();
+}

@@ -1,0 +1,8 @@
+using Print.Domain.Shared.Reports;
+
+namespace Print.Domain.Reports;
+
+public class Protocol23Source : IProtocol23Source
+{
+    public string Template => throw new NotImplementedException();
+}

@@ -1,0 +1,7 @@
+namespace Scan.Domain.Shared.Contracts
+{
+}
+
+namespace Scan.Domain.Shared.Models.ScanStatistic
+{
+}

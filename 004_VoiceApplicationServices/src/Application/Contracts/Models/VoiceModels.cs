@@ -1,0 +1,18 @@
+namespace Voice.Application.Contracts.Models;
+
+public class CheckRecordResult
+{
+    public bool CanExport { get; set; }
+    public bool HasWarnings { get; set; }
+    public string? ErrorMessage { get; set; }
+}
+
+public class VoiceExamExportItem
+{
+    public string BrNumber { get; set; }
+    public string KimNumber { get; set; }
+    public DateTime? EndExamDateTime { get; set; }
+    public int AnswerCount { get; set; }
+    public int TotalAnswerDuration { get; set; }
+    public DateTime? SaveDateTime { get; set; }
+}

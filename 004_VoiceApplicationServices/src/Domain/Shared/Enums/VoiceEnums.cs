@@ -1,0 +1,17 @@
+namespace Voice.Domain.Shared.Enums;
+
+public enum RecordType
+{
+    AnswerRecord
+}
+
+public enum VoiceKimState
+{
+    NONE,
+    ANSWER
+}
+
+public enum LogLevel
+{
+    Information
+}
