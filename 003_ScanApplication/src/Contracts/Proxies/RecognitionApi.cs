@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+
 namespace Scan.Application.Contracts.Proxies;
 
 public static class RecognitionApi
@@ -31,18 +33,31 @@ public static class RecognitionApi
 
     public class RecognitionService : IDisposable
     {
-        public RecognitionService(string baseUrl, HttpClient httpClient) => throw new NotImplementedException();
+        private readonly HttpClient _httpClient;
 
-        public Task InitAsync() => throw new NotImplementedException();
+        public RecognitionService(string baseUrl, HttpClient httpClient)
+        {
+            _httpClient = httpClient;
+            _httpClient.BaseAddress = new Uri(baseUrl);
+        }
 
-        public Task<TemplateInfo> GetTemplateNameAsync(RecognitionArgs args) => throw new NotImplementedException();
+        public Task InitAsync() => PostAsync<object>("init", new { });
 
-        public Task<RecognitionResponse> RecognizeAsync(RecognitionInput input) => throw new NotImplementedException();
+        public Task<TemplateInfo> GetTemplateNameAsync(RecognitionArgs args) => PostAsync<TemplateInfo>("template", args);
 
-        public Task<RecognitionResponse> ReRecognizeAsync(RecognitionInput input) => throw new NotImplementedException();
+        public Task<RecognitionResponse> RecognizeAsync(RecognitionInput input) => PostAsync<RecognitionResponse>("recognize", input);
 
-        public Task<byte[]> BinarizeAsync(RecognitionInput input) => throw new NotImplementedException();
+        public Task<RecognitionResponse> ReRecognizeAsync(RecognitionInput input) => PostAsync<RecognitionResponse>("rerecognize", input);
 
-        public void Dispose() => throw new NotImplementedException();
+        public Task<byte[]> BinarizeAsync(RecognitionInput input) => PostAsync<byte[]>("binarize", input);
+
+        public void Dispose() => _httpClient.Dispose();
+
+        private async Task<T> PostAsync<T>(string action, object body)
+        {
+            using var response = await _httpClient.PostAsJsonAsync("api/recognition/" + action, body);
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<T>())!;
+        }
     }
 }
