@@ -12,5 +12,12 @@ public class PrintQueueService : ApplicationService<ExamManagementDbContext>, IP
     {
     }
 
-    public Task<List<PrintKimRequest>> GetPrintKimRequestsAsync(int examModuleId) => throw new NotImplementedException();
+    public Task<List<PrintKimRequest>> GetPrintKimRequestsAsync(int examModuleId)
+    {
+        return ExecuteAsync(ctx => ctx.PrintKimRequests.AsNoTracking()
+            .Include(r => r.UsedKims.OrderBy(k => k.PrintDate))
+            .Where(r => r.ExamModuleId == examModuleId)
+            .OrderBy(r => r.RequestDate)
+            .ToListAsync());
+    }
 }

@@ -12,5 +12,11 @@ public class TestPrintInfoService : ApplicationService<ExamManagementDbContext>,
     {
     }
 
-    public Task<TestPrintInfo?> GetAsync(int examModuleId) => throw new NotImplementedException();
+    public Task<TestPrintInfo?> GetAsync(int examModuleId)
+    {
+        return ExecuteAsync(ctx => ctx.TestPrintInfos.AsNoTracking()
+            .Where(t => t.ExamModuleId == examModuleId)
+            .OrderByDescending(t => t.PrintDate)
+            .FirstOrDefaultAsync());
+    }
 }

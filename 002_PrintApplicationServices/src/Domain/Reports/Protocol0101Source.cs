@@ -4,5 +4,5 @@ namespace Print.Domain.Reports;
 
 public class Protocol0101Source : IProtocol0101Source
 {
-    public string Template => throw new NotImplementedException();
+    public string Template { get; } = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PrintData", "protocol0101.mustache"));
 }

@@ -4,5 +4,5 @@ namespace Print.Domain.Reports;
 
 public class Protocol2301Source : IProtocol2301Source
 {
-    public string Template => throw new NotImplementedException();
+    public string Template { get; } = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PrintData", "protocol2301.mustache"));
 }

@@ -4,5 +4,5 @@ namespace Print.Domain.Reports;
 
 public class Protocol23Source : IProtocol23Source
 {
-    public string Template => throw new NotImplementedException();
+    public string Template { get; } = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PrintData", "protocol23.mustache"));
 }

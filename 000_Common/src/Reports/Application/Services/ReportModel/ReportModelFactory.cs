@@ -11,5 +11,31 @@ public class ReportModelFactory : IReportModelFactory
         _mapper = mapper;
     }
 
-    public IReportModel<T> CreateModel<T>() where T : new() => throw new NotImplementedException();
+    public IReportModel<T> CreateModel<T>() where T : new() => new ReportModel<T>(_mapper);
+
+    private class ReportModel<T> : IReportModel<T> where T : new()
+    {
+        private readonly IMapper _mapper;
+        private readonly T _model = new();
+
+        public ReportModel(IMapper mapper)
+        {
+            _mapper = mapper;
+            Set(CreateDate);
+        }
+
+        public DateTime CreateDate { get; } = DateTime.Now;
+
+        public IReportModel<T> Set<TValue>(TValue value)
+        {
+            if (value != null)
+            {
+                _mapper.Map(value, _model);
+            }
+
+            return this;
+        }
+
+        public T GetModel() => _model;
+    }
 }
