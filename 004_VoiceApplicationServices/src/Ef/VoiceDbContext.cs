@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Voice.Domain.Shared.Entities;
 
 namespace Voice.Ef;
@@ -11,6 +12,11 @@ public class VoiceDbContext : DbContext
 
     public DbSet<VoiceKim> VoiceKims { get; set; }
     public DbSet<VoiceFile> VoiceFiles { get; set; }
+
+    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+    {
+        optionsBuilder.ConfigureWarnings(w => w.Ignore(RelationalEventId.MultipleCollectionIncludeWarning));
+    }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
