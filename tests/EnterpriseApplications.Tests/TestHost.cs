@@ -51,8 +51,8 @@ public sealed class TestHost : IDisposable
 
     public void Dispose()
     {
-        _scope.Dispose();
-        _provider.Dispose();
+        ((IAsyncDisposable)_scope).DisposeAsync().AsTask().GetAwaiter().GetResult();
+        _provider.DisposeAsync().AsTask().GetAwaiter().GetResult();
         SqliteConnection.ClearAllPools();
         Directory.Delete(Root, true);
     }
