@@ -16,5 +16,7 @@ internal class ScanStatsService : ApplicationService<ScanDbContext>, IScanStatsS
         _mapper = mapper;
     }
 
-    public Task<List<StatItem>> GetStatItemsAsync(int scanAuditoriumExamId) => throw new NotImplementedException();
+    public Task<List<StatItem>> GetStatItemsAsync(int scanAuditoriumExamId) => ExecuteAsync(async ctx =>
+        _mapper.Map<ScanAuditoriumListItem>(await ctx.ScanAuditoriumExams.Include(e => e.Auditorium).Include(e => e.StatItems)
+            .FirstAsync(e => e.Id == scanAuditoriumExamId)).BlankStats);
 }
