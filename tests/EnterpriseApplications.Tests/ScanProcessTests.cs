@@ -76,6 +76,7 @@ public class ScanProcessTests(RecognitionServerFixture server) : IClassFixture<R
         var svc = host.Get<IScanProcessService>();
         var id = await svc.CreateScanSessionAsync(new Scanner { Name = "s1", Vendor = "v", Model = "m" }, 5);
         await svc.ProcessImageAsync("a.png", "not an image"u8.ToArray(), 1, id);
+        await svc.ProcessImageAsync("cut.png", Page(BlankOne, Qr)[..5000], 1, id);
         await svc.ProcessImageAsync("b.png", Page(null, null, width: 800, background: 0), 1, id);
 
         var closed = await svc.CloseScanSessionAsync(id);

@@ -44,9 +44,8 @@ public class ImageService : IImageService
     {
         try
         {
-            var info = Image.Identify(image);
-            return Task.FromResult(info == null ? BadFormatType.UnknownFormat
-                : Math.Min(info.Width, info.Height) < 1000 ? BadFormatType.LowResolution : BadFormatType.None);
+            using var page = Image.Load(image);
+            return Task.FromResult(Math.Min(page.Width, page.Height) < 1000 ? BadFormatType.LowResolution : BadFormatType.None);
         }
         catch (ImageFormatException)
         {
