@@ -32,10 +32,10 @@ static byte[]? Binarize(byte[] file)
 {
     try
     {
-        using var image = Image.Load(file);
+        using var image = Image.Load(file, out var format);
         image.Mutate(x => x.BinaryThreshold(0.5f));
         using var ms = new MemoryStream();
-        image.SaveAsPng(ms);
+        image.Save(ms, format);
         return ms.ToArray();
     }
     catch (UnknownImageFormatException)
