@@ -105,7 +105,9 @@ public class PrintTests
 
         Assert.StartsWith("01011010106030907001200000", Qr(host.PathOf(Folder, "PROTOCOL_PRINT_PPE_07_0012_20250603_09-АНГ_003_Резерв.pdf")));
 
-        await Db(host, ctx => ctx.Auditoriums.ExecuteUpdateAsync(s => s.SetProperty(a => a.Code, 45)));
+        await Db(host, ctx => ctx.Auditoriums.ExecuteUpdateAsync(s => s.SetProperty(a => a.Code, 45).SetProperty(a => a.IsReserve, false)));
+        await service.SaveProtocol0101Async(1, host.Root);
+        Assert.Contains("Аудитория: 0045 (резерв)", Text(host.PathOf(Folder, "PROTOCOL_PRINT_PPE_07_0012_20250603_09-АНГ_003_Резерв.pdf")));
         await service.SaveProtocol23Async(1, host.Root);
         Assert.True(File.Exists(host.PathOf(Folder, "PROTOCOL_PRINT_END_PPE_07_0012_20250603_09-АНГ_0045_003_Резерв.pdf")));
     }

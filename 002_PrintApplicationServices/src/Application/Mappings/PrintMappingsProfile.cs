@@ -33,7 +33,8 @@ public class PrintMappingsProfile : Profile
             .ForMember(d => d.StationCode, o => o.MapFrom(s => $"{s.StationCode:0000}"))
             .ForMember(d => d.PositionNumber, o => o.MapFrom(s => $"{s.ComputerNumber:000}"));
         CreateMap<Auditorium, Protocol0101ReportModel>()
-            .ForMember(d => d.AuditoriumCode, o => o.MapFrom(s => $"{s.Code:0000}"));
+            .ForMember(d => d.AuditoriumCode, o => o.MapFrom(s => $"{s.Code:0000}"))
+            .ForMember(d => d.IsReserve, o => o.Ignore());
         CreateMap<TestPrintInfo, Protocol0101ReportModel>()
             .ForMember(d => d.TestPrintDate, o => o.MapFrom(s => $"{s.PrintDate:dd.MM.yyyy HH:mm}"))
             .ForMember(d => d.TestPrinterName, o => o.MapFrom(s => s.PrinterName))
