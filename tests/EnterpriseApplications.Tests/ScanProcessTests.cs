@@ -106,7 +106,14 @@ public class ScanProcessTests(RecognitionServerFixture server) : IClassFixture<R
         using var host = Host();
         var svc = host.Get<IScanProcessService>();
         await svc.ProcessImageAsync("e.png", Page(null, null), 1, 1);
-        await svc.ProcessImageAsync("a.png", Page(BlankOne, Qr, 90), 1, 1);
+        await svc.CloseScanSessionAsync(0);
+        var scanning = svc.ProcessImageAsync("a.png", Page(BlankOne, Qr, 90), 1, 1);
+        while (!scanning.IsCompleted)
+        {
+            await svc.CloseScanSessionAsync(0); // another session closes while this image is recognized
+            await Task.Delay(1);
+        }
+
         await svc.ProcessImageAsync("q.png", Page(null, Qr, 90), 1, 1);
 
         var scans = (await Scans(host)).OrderBy(s => s.BlankType).ToList();

@@ -48,6 +48,12 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
     /// </summary>
     private static RecognitionApi.RecognitionService? _recognitionService;
 
+    /// <summary>
+    /// One HttpClient for every proxy, so a proxy disposed by a session close does not cancel the
+    /// requests still running on it.
+    /// </summary>
+    private static readonly HttpClient _httpClient = new();
+
     public ScanProcessService(IDbContextFactory<ScanDbContext> dbContextFactory,
                               IBarcodeReaderService barcodeReaderService,
                               IApiRegistrationService apiRegistrationService,
@@ -153,14 +159,14 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
     private RecognitionApi.RecognitionService GetOrCreateRecognitionClient()
     {
         // The null check and the assignment are not synchronized. Concurrent first calls may each
-        // build a proxy, and the static field keeps only the last one.
+        // build a proxy, and the static field keeps only the last one; they all share _httpClient.
         if (_recognitionService == null)
         {
             var baseUrl = _apiRegistrationService.GetBaseUrl("recognition");
 
             _logger.LogInformation($"Create Recognition service proxy. BaseUrl: {baseUrl}.");
 
-            _recognitionService = new RecognitionApi.RecognitionService(baseUrl, new HttpClient());
+            _recognitionService = new RecognitionApi.RecognitionService(baseUrl, _httpClient);
         }
 
         return _recognitionService;

@@ -33,12 +33,13 @@ public static class RecognitionApi
 
     public class RecognitionService : IDisposable
     {
+        private readonly Uri _baseAddress;
         private readonly HttpClient _httpClient;
 
         public RecognitionService(string baseUrl, HttpClient httpClient)
         {
             _httpClient = httpClient;
-            _httpClient.BaseAddress = new Uri(baseUrl);
+            _baseAddress = new Uri(baseUrl);
         }
 
         public Task InitAsync() => PostAsync<object>("init", new { });
@@ -51,11 +52,12 @@ public static class RecognitionApi
 
         public Task<byte[]> BinarizeAsync(RecognitionInput input) => PostAsync<byte[]>("binarize", input);
 
-        public void Dispose() => _httpClient.Dispose();
+        // The HttpClient is handed in and shared by every proxy, so it stays open for their requests.
+        public void Dispose() { }
 
         private async Task<T> PostAsync<T>(string action, object body)
         {
-            using var response = await _httpClient.PostAsJsonAsync("api/recognition/" + action, body);
+            using var response = await _httpClient.PostAsJsonAsync(new Uri(_baseAddress, "api/recognition/" + action), body);
             response.EnsureSuccessStatusCode();
             return (await response.Content.ReadFromJsonAsync<T>())!;
         }
