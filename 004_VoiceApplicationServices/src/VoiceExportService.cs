@@ -330,12 +330,13 @@ internal class VoiceExportService : IVoiceExportService
         {
             var works = await GetAndPrepareVoiceKimsAsync(examModuleId);
 
-            // Проверяем, остались ли записи с WebM, но без OGG файлов
+            // Проверяем, остались ли записи с WebM, но без OGG файлов; ответы на диске сверяются всё равно
+            CheckRecordResult? unprocessed = null;
             if (works.SelectMany(w => w.VoiceRecords)
                      .Any(rec => rec.Files.Any(f => f is WebmFile) && 
                                  !rec.Files.Any(f => f is OggFile)))
             {
-                return new CheckRecordResult() { CanExport = true, HasWarnings = true,
+                unprocessed = new CheckRecordResult() { CanExport = true, HasWarnings = true,
                     ErrorMessage = "Обнаружены необработанные ответы участников экзамена. Не все ответы будут сохранены" };
             }
 
@@ -351,7 +352,7 @@ internal class VoiceExportService : IVoiceExportService
             if (!File.Exists(headerPath))
             {
                 // Папки с заголовком нет – существующих ответов нет.
-                return new CheckRecordResult() { CanExport = true };
+                return unprocessed ?? new CheckRecordResult() { CanExport = true };
             }
 
             // 3. Читаем и декриптуем заголовок
@@ -547,8 +548,9 @@ internal class VoiceExportService : IVoiceExportService
 
             return newFile;
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _logger.LogError(e, "Не удалось преобразовать ответ " + recordId + " в Ogg.");
             return null;
         }
     }

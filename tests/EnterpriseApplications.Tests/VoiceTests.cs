@@ -113,6 +113,7 @@ public sealed class VoiceTests : IDisposable
         var changed = await Service.VerifyAnswersIntegrity(1, Drive);
         Assert.Equal((false, true), (changed.CanExport, changed.ErrorMessage!.Contains("уже имеются")));
 
+        var header = File.ReadAllBytes(Path.Combine(Exam, "header.xd"));
         File.WriteAllBytes(Path.Combine(Exam, "header.xd"), new byte[64]);
         Assert.True((await Service.VerifyAnswersIntegrity(1, Drive)).CanExport);
 
@@ -120,6 +121,8 @@ public sealed class VoiceTests : IDisposable
         await ctx.SaveChangesAsync();
         var webm = await Service.VerifyAnswersIntegrity(1, Drive);
         Assert.Equal((true, true), (webm.CanExport, webm.HasWarnings));
+        File.WriteAllBytes(Path.Combine(Exam, "header.xd"), header);
+        Assert.False((await Service.VerifyAnswersIntegrity(1, Drive)).CanExport); // the changed answer is still compared
     }
 
     [Fact]
