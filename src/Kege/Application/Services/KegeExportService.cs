@@ -31,11 +31,11 @@ namespace Kege.Application.Services
         private readonly IComputerInfoService _computerInfoService;
         private readonly ISoftwareVersionService _softwareVersionService;
 
-        private readonly IFileSaver _fs;
+        private readonly IFileSaver _fileSaver;
 
         public KegeExportService(IRepository<KegeDbContext> repository, ISettingsService settingsService,
             IExamModulesService examModulesService, IAuditoriumService auditoriumService, IMapper mapper,
-            IComputerInfoService computerInfoService, ISoftwareVersionService softwareVersionService, IFileSaver fs)
+            IComputerInfoService computerInfoService, ISoftwareVersionService softwareVersionService, IFileSaver fileSaver)
         {
             _repository = repository;
             _settingsService = settingsService;
@@ -44,7 +44,7 @@ namespace Kege.Application.Services
             _mapper = mapper;
             _computerInfoService = computerInfoService;
             _softwareVersionService = softwareVersionService;
-            _fs = fs;
+            _fileSaver = fileSaver;
         }
 
         public async Task<List<KegeExamExportItem>> GetListAsync(int examModuleId)
@@ -137,7 +137,7 @@ namespace Kege.Application.Services
             // during serialization leaves the drive untouched.
             foreach (var (filePath, fileBytes) in exportPairs)
             {
-                await _fs.SaveAsync(filePath, fileBytes);
+                await _fileSaver.SaveAsync(filePath, fileBytes);
             }
 
             // The saved name, size and time are persisted only after all files were written; if a
@@ -172,17 +172,16 @@ namespace Kege.Application.Services
             return examInfo;
         }
 
-        private string GetAnswerFolder(ExamInfo examInfo, string drivaPath)
+        private string GetAnswerFolder(ExamInfo examInfo, string drivePath)
         {
             var parts = new List<string>
             {
-                drivaPath,
+                drivePath,
                 "KEGE_exam",
                 $"{examInfo.RegionCode:00}-{examInfo.SubjectCode:00}-{examInfo.ExamDate:yyyyMMdd}-{examInfo.StationCode:0000}-{examInfo.AuditoriumCode:0000}"
             };
 
-            var fileName = Path.Combine(parts.ToArray());
-            return fileName;
+            return Path.Combine(parts.ToArray());
         }
 
         private string GetAnswerFileName(ExamInfo examInfo, KegeKim kim)
