@@ -32,7 +32,7 @@ internal class VoiceExportService : IVoiceExportService
     private readonly IAudioEncoder _audioEncoder;
     private readonly IAuditoriumService _auditoriumService;
     private readonly IExamModulesService _examModulesService;
-    private readonly IFileSaver _fs;
+    private readonly IFileSaver _fileSaver;
     private readonly IHeaderCryptoService _headerCryptoService;
     private readonly ILogger<VoiceExportService> _logger;
     private readonly IMapper _mapper;
@@ -46,7 +46,7 @@ internal class VoiceExportService : IVoiceExportService
         IHeaderCryptoService headerCryptoService,
         IAudioEncoder audioEncoder,
         IAudioDecoder audioDecoder,
-        IFileSaver fs,
+        IFileSaver fileSaver,
         IRepository<VoiceDbContext> repository,
         IMapper mapper,
         ILogger<VoiceExportService> logger
@@ -58,7 +58,7 @@ internal class VoiceExportService : IVoiceExportService
         _headerCryptoService = headerCryptoService;
         _audioEncoder = audioEncoder;
         _audioDecoder = audioDecoder;
-        _fs = fs;
+        _fileSaver = fileSaver;
         _repository = repository;
         _mapper = mapper;
         _logger = logger;
@@ -145,7 +145,7 @@ internal class VoiceExportService : IVoiceExportService
                 // written data in the same string format; the header, in contrast, stores SHA-256.
                 var fileHash = audioFile.Data.GetMd5Hash();
                 var targetFile = Path.Combine(targetDir, $"{work.KimNumber}_{record.TaskNumber}.audio");
-                var savedFileHash = await _fs.SaveAsync(targetFile, audioFile.Data);
+                var savedFileHash = await _fileSaver.SaveAsync(targetFile, audioFile.Data);
                 // A mismatch does not stop the loop: every file is still written, and the failure
                 // is acted on only after the header is saved.
                 if (fileHash != savedFileHash)
@@ -160,7 +160,7 @@ internal class VoiceExportService : IVoiceExportService
         // keep the order the query returned them in.
         var log = works.SelectMany(k => k.VoiceRecords.OrderBy(r => r.TaskNumber).SelectMany(r =>
         {
-            var result = new List<LogItem>
+            return new List<LogItem>
             {
                 new()
                 {
@@ -175,7 +175,6 @@ internal class VoiceExportService : IVoiceExportService
                         $"AddRecord('{r.VoiceKim.KimNumber}', '{r.VoiceKim.VariantNumber}', False, {r.TaskNumber}, {r.StartTime.ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture)})"
                 }
             };
-            return result;
         })).ToList();
 
         // Unlike the folder name above, the header dereferences auditorium and examModule without
@@ -204,11 +203,10 @@ internal class VoiceExportService : IVoiceExportService
                 .Where(r => r.Files.OfType<OggFile>().Any())
                 .Select(r =>
                 {
-                    var oggList = r.Files.OfType<OggFile>();
-                    var voiceFIle = oggList.First();
-                    var hash = voiceFIle.Data.GetSHA256Hash();
+                    var voiceFile = r.Files.OfType<OggFile>().First();
+                    var hash = voiceFile.Data.GetSHA256Hash();
                     var recName = $"{k.KimNumber}_{r.TaskNumber}.audio";
-                    var hashList = voiceFIle.Data.MakeHashList();
+                    var hashList = voiceFile.Data.MakeHashList();
                     // Negative spans are clamped to zero before truncation. With the fixed rate of
                     // 44100, a 12.7-second answer gives 12 seconds and Samples = 529200.
                     var durationSeconds = (int)Math.Max((r.EndTime - r.StartTime).TotalSeconds, 0);
@@ -238,7 +236,7 @@ internal class VoiceExportService : IVoiceExportService
 
         await _headerCryptoService.EncryptAsync(exam, memoryStream);
         var encryptedHeader = memoryStream.ToArray();
-        await _fs.SaveAsync(Path.Combine(targetDir, "header.xd"), encryptedHeader);
+        await _fileSaver.SaveAsync(Path.Combine(targetDir, "header.xd"), encryptedHeader);
 
         // On any hash mismatch a second full copy of all audio files and the same encrypted header
         // goes under "broken" beside "exam", then the exception is thrown, so SaveDateTime is
@@ -262,11 +260,11 @@ internal class VoiceExportService : IVoiceExportService
 
                     var targetFile = Path.Combine(brokenTargetDir, recName);
 
-                    await _fs.SaveAsync(targetFile, audioFile.Data);
+                    await _fileSaver.SaveAsync(targetFile, audioFile.Data);
                 }
             }
 
-            await _fs.SaveAsync(Path.Combine(brokenTargetDir, "header.xd"), encryptedHeader);
+            await _fileSaver.SaveAsync(Path.Combine(brokenTargetDir, "header.xd"), encryptedHeader);
 
             throw new InvalidOperationException(
                 "Ошибка сохранения. \nУбедитесь в достаточности свободного места и наличии прав для записи, или используйте другой диск");
@@ -426,7 +424,7 @@ internal class VoiceExportService : IVoiceExportService
     public async Task TechExportAsync(int examModuleId, string path)
     {
         var station = await _settingsService.GetStationAsync();
-        var em = await _examModulesService.GetExamModuleAsync(examModuleId);
+        var examModule = await _examModulesService.GetExamModuleAsync(examModuleId);
 
         var works = await _repository.ExecuteAsync(async ctx => await ctx.VoiceKims
                             .Include(vk => vk.VoiceRecords)
@@ -434,10 +432,9 @@ internal class VoiceExportService : IVoiceExportService
                             .Where(vk => vk.ExamModuleId == examModuleId && vk.KimNumber == "tech_kim")
                             .ToListAsync());
         
-        var targetDir = path;
-        if (!Directory.Exists(targetDir))
+        if (!Directory.Exists(path))
         {
-            Directory.CreateDirectory(targetDir);
+            Directory.CreateDirectory(path);
         }
 
         foreach (var work in works)
@@ -447,12 +444,12 @@ internal class VoiceExportService : IVoiceExportService
                 var audioFile = record.Files.OfType<OggFile>().FirstOrDefault();
                 if (audioFile != null)
                 {
-                    var targetFile = Path.Combine(targetDir,
-                        $"TechKimVoice_{station.RegionCode:00}_{station.StationCode:0000}_{em.SubjectCode:00}_{em.ExamDate:yyyyMMdd}_{station.ComputerNumber:000}_{record.TaskNumber}.ogg");
+                    var targetFile = Path.Combine(path,
+                        $"TechKimVoice_{station.RegionCode:00}_{station.StationCode:0000}_{examModule.SubjectCode:00}_{examModule.ExamDate:yyyyMMdd}_{station.ComputerNumber:000}_{record.TaskNumber}.ogg");
                     // Technical recordings are passed through Decrypt before saving, whereas exam
                     // answers are written as stored bytes.
                     var ogg = _audioEncoder.Decrypt(audioFile.Data);
-                    await _fs.SaveAsync(targetFile, ogg);
+                    await _fileSaver.SaveAsync(targetFile, ogg);
                 }
             }
         }
@@ -536,7 +533,7 @@ internal class VoiceExportService : IVoiceExportService
             var oggData = ConvertWebmToOggInternal(webmSource.Data);
 
             // Создаём сущность OggFile
-            var newFile = new Voice.Domain.Shared.Entities.OggFile()
+            var newFile = new OggFile()
             {
                 VoiceRecordId = recordId,
                 Data = oggData
