@@ -257,11 +257,11 @@ namespace Print.Application.Services
                 throw new InvalidOperationException($"Exam module not found. Id = {examModuleId}");
             }
 
-            var ipack = await _internetPackageService.GetByExamModuleAsync(examModuleId);
+            var internetPackage = await _internetPackageService.GetByExamModuleAsync(examModuleId);
             var reportModel = (await _printProtocolFactory.CreateModel<ActPrintReport>())
                 .Set(examModule)
                 .Set(station)
-                .Set(ipack)
+                .Set(internetPackage)
                 .Set(auditorium)
                 .Set(Mapper.Map<CertificateInfo>(tokenCert));
 
@@ -347,7 +347,7 @@ namespace Print.Application.Services
                 throw new InvalidOperationException("Не задан код аудитории.");
             }
 
-            var iPack = await _internetPackageService.GetByExamModuleAsync(examModule.Id);
+            var internetPackage = await _internetPackageService.GetByExamModuleAsync(examModule.Id);
             var testPrint = await _testPrintInfoService.GetAsync(examModule.Id);
             // The protocol cannot be built until a test print has been recorded.
             if (testPrint == null)
@@ -362,7 +362,7 @@ namespace Print.Application.Services
                 .Set(auditorium)
                 .Set(testPrint)
                 .Set(loudspeaker)
-                .Set(iPack);
+                .Set(internetPackage);
 
             var report = await _reportBuilder.BuildAsync(reportModel.GetModel(), _protocol0101Source);
             // The QR uses the creation date of the report model, so the printed date and the QR
@@ -412,11 +412,11 @@ namespace Print.Application.Services
             var mainInterval = GetInterval(mainPrint);
             var extraInterval = GetInterval(extraPrints);
 
-            var allImgs = prints.SelectMany(r => r.UsedKims).ToList();
+            var allKims = prints.SelectMany(r => r.UsedKims).ToList();
             // Surplus over the key's participant count, taken only from requests with Printed
             // status and floored at zero. For example, 27 printed with 25 participants gives 2,
             // and 20 printed gives 0.
-            var participantDiff = allImgs.Count(p => p.Status == PrintKimStatus.Printed) - symmetricOption.ParticipantCount;
+            var participantDiff = allKims.Count(p => p.Status == PrintKimStatus.Printed) - symmetricOption.ParticipantCount;
             var hightParticipants = participantDiff > 0 ? participantDiff : 0;
 
             var reportModel = new Protocol23ReportModel
@@ -442,14 +442,14 @@ namespace Print.Application.Services
                 StartAdditionalPrintTime = extraInterval.StartTime != null ? $"{extraInterval.StartTime:hh\\:mm}" : new string(' ', 5),
                 EndAdditionalPrintTime = extraInterval.EndTime != null ? $"{extraInterval.EndTime:hh\\:mm}" : new string(' ', 5),
                 ShowReservePacks = false,
-                ProcessedKimsCount = $"{allImgs.Count:00}",
-                UsedCount = $"{allImgs.Count(k => k.Status == PrintKimStatus.Printed):00}",
-                KimsDefectedCount = $"{allImgs.Count(k => k.Status == PrintKimStatus.Damaged):00}",
-                KimsDamagedCount = $"{allImgs.Count(k => k.Status == PrintKimStatus.NotMatch):00}",
-                KimsOtherCount = $"{allImgs.Count(k => k.Status == PrintKimStatus.Other):00}",
-                NotPrintedKimsCount = $"{allImgs.Count(k => k.Status == PrintKimStatus.Rejected):00}",
+                ProcessedKimsCount = $"{allKims.Count:00}",
+                UsedCount = $"{allKims.Count(k => k.Status == PrintKimStatus.Printed):00}",
+                KimsDefectedCount = $"{allKims.Count(k => k.Status == PrintKimStatus.Damaged):00}",
+                KimsDamagedCount = $"{allKims.Count(k => k.Status == PrintKimStatus.NotMatch):00}",
+                KimsOtherCount = $"{allKims.Count(k => k.Status == PrintKimStatus.Other):00}",
+                NotPrintedKimsCount = $"{allKims.Count(k => k.Status == PrintKimStatus.Rejected):00}",
                 HightParticipantCount = $"{hightParticipants:00}",
-                AllKims = ToReportItems(allImgs),
+                AllKims = ToReportItems(allKims),
                 IsEge = ConfigService.ExamType == ExamType.Ege,
                 CreateDate = $"{now:dd.MM.yyyy HH:mm:ss}"
             };
@@ -514,14 +514,13 @@ namespace Print.Application.Services
             // non-foreign subject, exam on 3 June, subject 1, region 7, station 12, auditorium 45
             // and a time of 5 June 14:xx give "230000101060301070012004505061 4" without the
             // space. A missing auditorium code is written as "0000".
-            var res = $"{formCode}{lang}0101{examModule.ExamDate:MMdd}{examModule.SubjectCode:00}{station.RegionCode:00}{station.StationCode:0000}{auditorium.Code.GetValueOrDefault():0000}0{now:MMddHH}";
-            return res;
+            return $"{formCode}{lang}0101{examModule.ExamDate:MMdd}{examModule.SubjectCode:00}{station.RegionCode:00}{station.StationCode:0000}{auditorium.Code.GetValueOrDefault():0000}0{now:MMddHH}";
         }
 
         protected async Task<PrinterDto> GetPrinterAsync()
         {
-            var dt = await _equipmentService.GetEquipmentAsync(ExamManagement.Application.Contracts.Enums.EquipmentType.Printer);
-            return Mapper.Map<PrinterDto>(dt);
+            var printer = await _equipmentService.GetEquipmentAsync(ExamManagement.Application.Contracts.Enums.EquipmentType.Printer);
+            return Mapper.Map<PrinterDto>(printer);
         }
 
         private class Interval
@@ -539,8 +538,8 @@ namespace Print.Application.Services
         {
             var interval = new Interval
             {
-                StartTime = new TimeSpan(0, 0, 0),
-                EndTime = new TimeSpan(0, 0, 0),
+                StartTime = TimeSpan.Zero,
+                EndTime = TimeSpan.Zero,
             };
 
             if (request != null)
