@@ -33,8 +33,8 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
                            IScanProcessService
 {
     private readonly IApiRegistrationService _apiRegistrationService;
-    private readonly IBarcodeReaderService _bcReaderService;
-    private readonly IBlankTypeService _btService;
+    private readonly IBarcodeReaderService _barcodeReaderService;
+    private readonly IBlankTypeService _blankTypeService;
     private readonly IMemoryCache _cache;
     private readonly IConfigurationService _configService;
     private readonly IImageService _imgService;
@@ -66,9 +66,9 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
                               ILogger<ScanProcessService> logger) : base(dbContextFactory)
     {
         _imgService = imgService;
-        _bcReaderService = barcodeReaderService;
+        _barcodeReaderService = barcodeReaderService;
         _apiRegistrationService = apiRegistrationService;
-        _btService = blankTypeService;
+        _blankTypeService = blankTypeService;
         _mapper = mapper;
         _configService = configService;
         _scanService = scanService;
@@ -205,8 +205,7 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
 
         _logger.LogInformation($"start processing file {input.FileName}, scanSessionId {input.ScanSessionId}");
 
-        var fi = new System.IO.FileInfo(input.FileName);
-        var scanTime = fi.LastWriteTime;
+        var scanTime = new System.IO.FileInfo(input.FileName).LastWriteTime;
 
         // DeleteOnClose removes the file from disk when the stream is disposed at the end of this
         // method, whether or not processing succeeded. FileShare.None makes opening fail if
@@ -339,22 +338,22 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
         }
 
         _logger.LogInformation("detecting barcodes");
-        var barcodes = await _bcReaderService.FindBarcodeAsync(input.FileData);
-        var bt = _btService.Parse(barcodes);
+        var barcodes = await _barcodeReaderService.FindBarcodeAsync(input.FileData);
+        var blankInfo = _blankTypeService.Parse(barcodes);
 
         _logger.LogDebug("detected barcodes {0}.", JsonSerializer.Serialize(barcodes));
 
         // Images identified by a QR code type are not rotated. Every other type, including an
         // unrecognized one, is straightened using the detected barcodes before recognition.
-        if (bt.Type != BlankBarcodeType.Qr && bt.Type != BlankBarcodeType.QrCentered)
+        if (blankInfo.Type != BlankBarcodeType.Qr && blankInfo.Type != BlankBarcodeType.QrCentered)
         {
             _logger.LogInformation("auto rotate image");
-            input.FileData = await _imgService.AutoRotateImageAsync(input.FileData, contentType, barcodes, bt.Type, bt.SubType);
+            input.FileData = await _imgService.AutoRotateImageAsync(input.FileData, contentType, barcodes, blankInfo.Type, blankInfo.SubType);
         }
 
         // The subject code is resolved after any rotation and before the scan id exists. It is
         // passed to the template lookup below.
-        var subjectCode = await _scanService.ParseBlankSubjectCodeByQr(input.ScanSessionId, bt.Type, bt.Qr);
+        var subjectCode = await _scanService.ParseBlankSubjectCodeByQr(input.ScanSessionId, blankInfo.Type, blankInfo.Qr);
         DateTime? recognitionCompletedTime = null;
         Domain.Shared.Models.Recognition.RecognitionResult? recognitionResult = null;
         string? recognitionJson = null;
@@ -368,9 +367,9 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
             {
                 ExamType = _configService.ExamType.ToString(),
                 SubjectCode = subjectCode,
-                BlankType = bt.Type.ToString(),
-                BlankSubType = (int)bt.SubType,
-                PageNumber = bt.PageNo
+                BlankType = blankInfo.Type.ToString(),
+                BlankSubType = (int)blankInfo.SubType,
+                PageNumber = blankInfo.PageNo
             };
 
             _logger.LogInformation("get a template for image recognition. args: " + JsonSerializer.Serialize(args));
@@ -382,7 +381,7 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
             { 
                 _logger.LogInformation("template not found.");
 
-                recognitionResult = await BinarazeAsync(scanId, client, input.FileData);
+                recognitionResult = await BinarizeAsync(scanId, client, input.FileData);
             }
             else
             { 
@@ -417,12 +416,12 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
             ContentType = contentType,
             Data = recognitionResult?.ProcessedImage ?? input.FileData,
             OriginalData = input.FileData,
-            BlankType = bt.Type,
-            BlankSubType = bt.SubType,
-            QrCode = bt.Qr,
-            Ean13 = bt.Ean13,
-            PageNo = bt.PageNo,
-            PageCount = bt.PageCount,
+            BlankType = blankInfo.Type,
+            BlankSubType = blankInfo.SubType,
+            QrCode = blankInfo.Qr,
+            Ean13 = blankInfo.Ean13,
+            PageNo = blankInfo.PageNo,
+            PageCount = blankInfo.PageCount,
             Rotation = 0,
             RecognitionJson = recognitionJson,
             ScanTime = input.LastWriteTime,
@@ -432,7 +431,7 @@ class ScanProcessService : ApplicationService<ScanDbContext>,
         await _scanService.SaveScanAsync(scannedImage);
     }
 
-    private async Task<Domain.Shared.Models.Recognition.RecognitionResult> BinarazeAsync(Guid scanId, RecognitionApi.RecognitionService client, byte[] buffer)
+    private async Task<Domain.Shared.Models.Recognition.RecognitionResult> BinarizeAsync(Guid scanId, RecognitionApi.RecognitionService client, byte[] buffer)
     {
         _logger.LogInformation("try to binarize image via recognition service.");
 

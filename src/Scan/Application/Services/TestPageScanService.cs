@@ -1,7 +1,6 @@
 using System.IO;
 using AutoMapper;
 using Kim.Common.Infrastructure.Enums;
-using BlankType = Kim.Common.Infrastructure.Enums.BlankBarcodeType;
 using Kim.Extension;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -16,7 +15,6 @@ using Scan.Domain.Shared.Entities;
 using Scan.Ef;
 using Scan.Ef.EfEntities;
 using Shared.Application.Services;
-using equipment = ExamManagement.Application.Contracts.Models.Equipment;
 using FileInfo = Scan.Application.Contracts.Models.FileInfo;
 using ExamManagement.Application.Contracts.Enums;
 using System.Linq;
@@ -30,7 +28,7 @@ namespace Scan.Application.Services;
 /// </summary>
 internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPageScanService
 {
-    private readonly IBarcodeReaderService _bcReaderService;
+    private readonly IBarcodeReaderService _barcodeReaderService;
     private readonly IEquipmentService _equipmentService;
     private readonly ITestPageSource _testPageSource;
     private readonly IBlankTypeService _blankTypeService;
@@ -41,7 +39,7 @@ internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPag
     public TestPageScanService(
         IBlankTypeService blankTypeService,
         IImageService imgService,
-        IBarcodeReaderService bcReaderService,
+        IBarcodeReaderService barcodeReaderService,
         IEquipmentService equipmentService,
         ITestPageSource testPageSource,
         ILogger<TestPageScanService> logger,
@@ -52,7 +50,7 @@ internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPag
         _imgService = imgService;
         _logger = logger;
         _mapper = mapper;
-        _bcReaderService = bcReaderService;
+        _barcodeReaderService = barcodeReaderService;
         _equipmentService = equipmentService;
         _testPageSource = testPageSource;
     }
@@ -60,12 +58,12 @@ internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPag
     public async Task<Scanner> GetScannerAsync()
     {
         var scannerEquipment = await _equipmentService.GetEquipmentAsync(EquipmentType.ScannerExam);
-        return _mapper.Map<equipment, Scanner>(scannerEquipment);
+        return _mapper.Map<Equipment, Scanner>(scannerEquipment);
     }
 
     public async Task SaveScannerAsync(Scanner scanner)
     {
-        var equipment = _mapper.Map<Scanner, equipment>(scanner);
+        var equipment = _mapper.Map<Scanner, Equipment>(scanner);
         await _equipmentService.SaveEquipmentAsync(equipment);
     }
 
@@ -114,11 +112,11 @@ internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPag
         }
 
         _logger.LogInformation("detecting barcodes");
-        var barcodes = await _bcReaderService.FindBarcodeAsync(buffer);
+        var barcodes = await _barcodeReaderService.FindBarcodeAsync(buffer);
         var blankInfo = _blankTypeService.Parse(barcodes);
         // Attendance and Misc blanks are stored as scanned; every other blank type is rotated
         // using the barcodes found on the page.
-        if (blankInfo.Type != BlankType.Attendance && blankInfo.Type != BlankType.Misc)
+        if (blankInfo.Type != BlankBarcodeType.Attendance && blankInfo.Type != BlankBarcodeType.Misc)
         {
             _logger.LogInformation("auto rotate image");
             buffer = await _imgService.AutoRotateImageAsync(buffer, contentType, barcodes, blankInfo.Type,
@@ -163,15 +161,15 @@ internal class TestPageScanService : ApplicationService<ScanDbContext>, ITestPag
         // The test page is written once to the user's Documents folder and reused after that. The
         // caller gets the folder path, not the file path.
         var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Тестовая печать");
-        var fn = Path.Combine(path, "Тестовая_страница.pdf");
-        if (!File.Exists(fn))
+        var filePath = Path.Combine(path, "Тестовая_страница.pdf");
+        if (!File.Exists(filePath))
         {
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             var testPageBuffer = await _testPageSource.GetTestPage();
-            await File.WriteAllBytesAsync(fn , testPageBuffer);
+            await File.WriteAllBytesAsync(filePath , testPageBuffer);
         }
         return new FileInfo
         {
