@@ -96,20 +96,20 @@ internal class TestScanService : ApplicationService<ScanDbContext>, ITestScanSer
             // it, then the configured exam type.
             examInfo!.ExamType = _configService.ExamType;
 
-            var scanAud = await _scanAuditoriumService.GetAsync(scanAuditoriumExamId);
+            var scanAuditorium = await _scanAuditoriumService.GetAsync(scanAuditoriumExamId);
             var scans = await _scanService.GetDomainScansAsync(scanAuditoriumExamId, false);
-            var stat = await _scanStatsService.GetStatItemsAsync(scanAuditoriumExamId);
-            var auditorium = _mapper.Map<Auditorium>(scanAud);
+            var statItems = await _scanStatsService.GetStatItemsAsync(scanAuditoriumExamId);
+            var auditorium = _mapper.Map<Auditorium>(scanAuditorium);
             // Scan statistics are mapped onto the same Auditorium object, adding to the auditorium
             // data already there.
-            auditorium = _mapper.Map(stat, auditorium);
+            auditorium = _mapper.Map(statItems, auditorium);
             var auditoriumName = string.Empty;
             // In ScanMode the package is named after the module's single auditorium code, padded
             // to four digits; a missing auditorium gives "0000". Other modules use a fixed name.
             if (examModule.ModuleType == ExamManagement.Application.Contracts.Enums.ModuleType.ScanMode)
             {
-                var audUm = await _auditoriumService.GetSingleAuditoriumAsync(examModuleId, false);
-                auditoriumName = $"{audUm?.Code ?? 0:0000}";
+                var moduleAuditorium = await _auditoriumService.GetSingleAuditoriumAsync(examModuleId, false);
+                auditoriumName = $"{moduleAuditorium?.Code ?? 0:0000}";
             }
             else
             {
@@ -142,11 +142,11 @@ internal class TestScanService : ApplicationService<ScanDbContext>, ITestScanSer
 
             // Each auditorium exam keeps at most one record, which is created on first use and
             // updated after that.
-            var ts = await ctx.TestScannings.FirstOrDefaultAsync(i => i.ScanAuditoriumExamId == scanAuditoriumExamId);
+            var testScanning = await ctx.TestScannings.FirstOrDefaultAsync(i => i.ScanAuditoriumExamId == scanAuditoriumExamId);
 
-            if (ts == null)
+            if (testScanning == null)
             {
-                ts = new TestScanning
+                testScanning = new TestScanning
                 {    
                     ScanAuditoriumExamId = scanAuditoriumExamId,
                     ScannerName = scanSession?.ScannerName ?? string.Empty, 
@@ -155,18 +155,18 @@ internal class TestScanService : ApplicationService<ScanDbContext>, ITestScanSer
                     Completed = isCompleted
                 };
 
-                await ctx.TestScannings.AddAsync(ts);
+                await ctx.TestScannings.AddAsync(testScanning);
             }
-            else if (ts.Completed != isCompleted)
+            else if (testScanning.Completed != isCompleted)
             {
-                ts.ScannerName = scanSession?.ScannerName ?? string.Empty; 
-                ts.ScannerVendor = scanSession?.ScannerVendor ?? string.Empty; 
-                ts.ScannerModel = scanSession?.ScannerModel ?? string.Empty;
-                ts.Completed = isCompleted;
+                testScanning.ScannerName = scanSession?.ScannerName ?? string.Empty; 
+                testScanning.ScannerVendor = scanSession?.ScannerVendor ?? string.Empty; 
+                testScanning.ScannerModel = scanSession?.ScannerModel ?? string.Empty;
+                testScanning.Completed = isCompleted;
             }
 
             await ctx.SaveChangesAsync();
-            return _mapper.Map<TestScanningInfo>(ts);
+            return _mapper.Map<TestScanningInfo>(testScanning);
         });
     }
 
@@ -174,15 +174,15 @@ internal class TestScanService : ApplicationService<ScanDbContext>, ITestScanSer
     {
         await ExecuteAsync(async ctx =>
         {
-            var ts = await ctx.TestScannings
+            var testScanning = await ctx.TestScannings
                         .Where(ts => ts.ScanAuditoriumExam.Auditorium.Code == 10000)
                         .Where(ts => ts.ScanAuditoriumExam.Auditorium.ExamModuleId == examModuleId)
                         .FirstOrDefaultAsync();
             // Does nothing when no record exists or it is already incomplete; SaveChanges runs
             // only when something changed.
-            if (ts?.Completed == true)
+            if (testScanning?.Completed == true)
             {
-                ts.Completed = false;
+                testScanning.Completed = false;
                 await ctx.SaveChangesAsync();
             }
         });
