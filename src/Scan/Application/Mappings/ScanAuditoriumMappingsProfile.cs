@@ -18,11 +18,11 @@ internal class ScanAuditoriumMappingsProfile : AutoMapper.Profile
             .ForMember(d => d.Code, o => o.MapFrom(s => s.Auditorium.Code))
             .ForMember(d => d.Printed, o => o.MapFrom(s => s.PrintedSetCount))
             .ForMember(d => d.IsStaff, o => o.MapFrom(s => s.Auditorium.Code == 7777))
-            .ForMember(s => s.BlankStats, o => o.Ignore())
-            .ForMember(s => s.WorkCount, o => o.Ignore())
-            .ForMember(s => s.ExportDateTime, o => o.MapFrom(s => s.ExportTime))
-            .ForMember(s => s.NotFullWorkCount, o => o.Ignore())
-            .ForMember(s => s.IsSummary, o => o.Ignore())
+            .ForMember(d => d.BlankStats, o => o.Ignore())
+            .ForMember(d => d.WorkCount, o => o.Ignore())
+            .ForMember(d => d.ExportDateTime, o => o.MapFrom(s => s.ExportTime))
+            .ForMember(d => d.NotFullWorkCount, o => o.Ignore())
+            .ForMember(d => d.IsSummary, o => o.Ignore())
             .AfterMap((
                 ScanAuditoriumExam s,
                 ScanAuditoriumListItem d) =>
