@@ -14,11 +14,11 @@ public class BlankTypeService : IBlankTypeService
         var info = new BlankInfo { Qr = qr?.Text ?? "", Ean13 = ean?.Text ?? "" };
         if (ean != null)
         {
-            var d = ean.Text;
-            info.Type = (BlankBarcodeType)(1 << int.Parse(d[..2]));
-            info.SubType = (BlankSubType)(d[2] - '0');
-            info.PageNo = int.Parse(d[3..5]);
-            info.PageCount = int.Parse(d[5..7]);
+            var digits = ean.Text;
+            info.Type = (BlankBarcodeType)(1 << int.Parse(digits[..2]));
+            info.SubType = (BlankSubType)(digits[2] - '0');
+            info.PageNo = int.Parse(digits[3..5]);
+            info.PageCount = int.Parse(digits[5..7]);
         }
         else if (qr != null)
         {
